@@ -1,0 +1,7 @@
+using ILVSLib;
+using System.Windows.Forms;
+
+namespace mum
+{
+  internal enum mumNodeType { mntRoot = 1, mntText = 2, mntTitle = 3, mntItem = 4 };
+}

@@ -1,0 +1,12 @@
+namespace mum
+    {
+    public class mumLicense
+        {
+        public string Path { get; set; }
+
+        public mumLicense()
+            {
+            } // constructor
+
+        } // class mumLicense
+    } // Namespace mum
