@@ -94,6 +94,31 @@ namespace mum
           } // OnBeforeSave
 
         // --------------------------------------------------------------------------
+        // Existing measurements of the project, with code and key of their wbs item;
+        // new data: wbs, measurements of the wbs items, their instances
+        // --------------------------------------------------------------------------
+        private void Load()
+          {
+          Datastore ds = ((HostServices.Service)m_ProjectDomain.Services.ProjectsHostServices).Datastore;
+          m_ExistingMsrntWBS = ds.CreateAndLoadDatatable(
+              "alcPMMeasurementWPs",
+              string.Format(
+                  "Select alcPMMeasurementWPs.*, WPCode, WPKeyEx From alcPMMeasurementWPs Inner Join alcPMWP on (alcPMMeasurementWPs.WPGID = alcPMWP.WPGID) Where (ProjGID = '{0}')",
+                  m_ProjectDomain.ProjGID)
+                  );
+          m_ExistingMsrntInstncsWBS = ds.CreateAndLoadDatatable(
+              "alcPMMeasurementInstancesWPs",
+              string.Format(
+                  "Select alcPMMeasurementInstancesWPs.*, WPCode, WPKeyEx From alcPMMeasurementInstancesWPs Inner Join alcPMWP on (alcPMMeasurementInstancesWPs.WPGID = alcPMWP.WPGID) Where (ProjGID = '{0}')",
+                  m_ProjectDomain.ProjGID)
+                  );
+          m_NewData = new DataSet("WBS");
+          m_NewData.Tables.Add(m_ProjectDomain.WBS.Clone());
+          m_NewData.Tables.Add(m_ExistingMsrntWBS.Clone());
+          m_NewData.Tables.Add(m_ExistingMsrntInstncsWBS.Clone());
+          } // Load
+
+        // --------------------------------------------------------------------------
         // Import existing measurements from tender, for wbs items, using column key
         // --------------------------------------------------------------------------
         private void GetQnt(bool isImport, string key, Guid wbsId)
