@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using exnLib;
-using ILStandardLIB;
 using mum;
 using Xunit;
 
@@ -49,8 +48,7 @@ public class ImportTests
     {
         ProjectDomain project = Sample.Open();
         Sample.Import(project, true, "Root\t\tNew house", "Item\t01\tWalls\tm\t85\tK1\tWalls & footings");
-        string xml = ilStandardLIB.ByteArrToStr((byte[])project.Services.ProjectsHostServices.Datastore
-            .CreateAndLoadDatatable("t", "Select WPUIText From alcPMWP Where WPCode = '01'").Rows[0][0]);
+        string xml = Sample.Query(project, "Select convert_from(WPUIText, 'UTF8') From alcPMWP Where WPCode = '01'");
 
         string file = mumUtils.Convert_TextLongXML2HTML(xml, "01");
 
