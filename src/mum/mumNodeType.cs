@@ -1,6 +1,3 @@
-using ILVSLib;
-using System.Windows.Forms;
-
 namespace mum
 {
   internal enum mumNodeType { mntRoot = 1, mntText = 2, mntTitle = 3, mntItem = 4 };
