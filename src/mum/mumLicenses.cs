@@ -23,21 +23,21 @@ namespace mum
         try
         {
           mumLicenses mumLicenses = ilLIB.MscDeSerializeObjectTxt<mumLicenses>(fileName);
-          bool repeat;
+          bool done;
           do
           {
-            repeat = true;
+            done = true;
             for (int i = 0; i < mumLicenses.Licenses.Count; i++)
             {
-              string rn = mumLicenses.Licenses[i].Path;
-              if (string.IsNullOrEmpty(rn) || rn == "?")
+              string path = mumLicenses.Licenses[i].Path;
+              if (string.IsNullOrEmpty(path) || path == "?")
               {
                 mumLicenses.Licenses.RemoveAt(i);
-                repeat = false;
+                done = false;
                 break;
               }
             }
-          } while (!repeat);
+          } while (!done);
 
           return mumLicenses;
         }

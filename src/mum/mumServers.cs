@@ -34,21 +34,21 @@ namespace mum
         try
         {
           mumServers mumServers = ilLIB.MscDeSerializeObjectTxt<mumServers>(fileName);
-          bool repeat;
+          bool done;
           do
           {
-            repeat = true;
+            done = true;
             for (int i = 0; i < mumServers.Servers.Count; i++)
             {
               string sn = mumServers.Servers[i].ServerName;
               if (string.IsNullOrEmpty(sn) || sn == "?")
               {
                 mumServers.Servers.RemoveAt(i);
-                repeat = false;
+                done = false;
                 break;
               }
             }
-          } while (!repeat);
+          } while (!done);
 
           return mumServers;
         }
