@@ -13,8 +13,8 @@ namespace mum
         {
         private IProjectDomainExt m_ProjectDomain = null;
         private DataSet m_NewData = null;
-        private DataTable m_ExistingMsrntWBS = null;
-        private DataTable m_ExistingMsrntInstncsWBS = null;
+        private DataTable m_ExistingMsrmntWBS = null;
+        private DataTable m_ExistingMsrmntInstncsWBS = null;
 
         public mumImportWBS(IProjectDomainExt projectDomain)
           {
@@ -100,13 +100,13 @@ namespace mum
         private void Load()
           {
           Datastore ds = ((HostServices.Service)m_ProjectDomain.Services.ProjectsHostServices).Datastore;
-          m_ExistingMsrntWBS = ds.CreateAndLoadDatatable(
+          m_ExistingMsrmntWBS = ds.CreateAndLoadDatatable(
               "alcPMMeasurementWPs",
               string.Format(
                   "Select alcPMMeasurementWPs.*, WPCode, WPKeyEx From alcPMMeasurementWPs Inner Join alcPMWP on (alcPMMeasurementWPs.WPGID = alcPMWP.WPGID) Where (ProjGID = '{0}')",
                   m_ProjectDomain.ProjGID)
                   );
-          m_ExistingMsrntInstncsWBS = ds.CreateAndLoadDatatable(
+          m_ExistingMsrmntInstncsWBS = ds.CreateAndLoadDatatable(
               "alcPMMeasurementInstancesWPs",
               string.Format(
                   "Select alcPMMeasurementInstancesWPs.*, WPCode, WPKeyEx From alcPMMeasurementInstancesWPs Inner Join alcPMWP on (alcPMMeasurementInstancesWPs.WPGID = alcPMWP.WPGID) Where (ProjGID = '{0}')",
@@ -114,8 +114,8 @@ namespace mum
                   );
           m_NewData = new DataSet("WBS");
           m_NewData.Tables.Add(m_ProjectDomain.WBS.Clone());
-          m_NewData.Tables.Add(m_ExistingMsrntWBS.Clone());
-          m_NewData.Tables.Add(m_ExistingMsrntInstncsWBS.Clone());
+          m_NewData.Tables.Add(m_ExistingMsrmntWBS.Clone());
+          m_NewData.Tables.Add(m_ExistingMsrmntInstncsWBS.Clone());
           } // Load
 
         // --------------------------------------------------------------------------
@@ -124,7 +124,7 @@ namespace mum
         private void GetQnt(bool isImport, string key, Guid wbsId)
             {
             string filter = string.Format(isImport ? "WPCode = '{0}'" : "WPKeyEx = '{0}'", (key ?? string.Empty).Replace("'", "''")); // Keep the SAME filter - both import functions use this method
-            DataRow[] drs = m_ExistingMsrntWBS.Select(filter);
+            DataRow[] drs = m_ExistingMsrmntWBS.Select(filter);
             if (drs.Length > 0)
                 {
                 DataTable dtMsrmnt_wps = m_NewData.Tables[1];
@@ -140,7 +140,7 @@ namespace mum
                     dtMsrmnt_wps.Rows.Add(newDr);
                     }
                 }
-            drs = m_ExistingMsrntInstncsWBS.Select(filter);
+            drs = m_ExistingMsrmntInstncsWBS.Select(filter);
             if (drs.Length > 0)
                 {
                 DataTable dtMsrmnt_instances_wps = m_NewData.Tables[2];
