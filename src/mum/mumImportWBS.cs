@@ -170,7 +170,7 @@ namespace mum
           foreach (DataRow dr in dt.Rows)
             {
             DataRow newDr = dtWBS.NewRow();
-            mumNodeType wbsType = GetType(dr["Type"].ToString().Trim());
+            mumNodeType wbsType = GetNodeType(dr["Type"].ToString().Trim());
             Guid newId = Guid.NewGuid();
             newDr["ObjPos"] = dr["Id"];
             if (wbsType == mumNodeType.mntRoot)
@@ -219,7 +219,7 @@ namespace mum
           return nros-1;
           } // GetLevel
 
-        private mumNodeType GetType(string tp)
+        private mumNodeType GetNodeType(string tp)
           {
           switch (tp)
             {
@@ -235,7 +235,7 @@ namespace mum
             default:
               throw new Exception("Unknown type");
             }
-          } // GetType
+          } // GetNodeType
 
         } // class mumImportWBS
     } // namespace mum
