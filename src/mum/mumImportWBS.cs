@@ -123,7 +123,7 @@ namespace mum
         // --------------------------------------------------------------------------
         private void GetQnt(bool isImport, string key, Guid wbsId)
             {
-            string filter = string.Format(isImport ? "WPCode = '{0}'" : "WPKeyEx = '{0}'", (key ?? string.Empty).Replace("'", "''")); // Keep the SAME filter - both import functions use this method
+            string filter = string.Format(isImport ? "WPCode = '{0}'" : "WPKeyEx = '{0}'", (key ?? string.Empty).Replace("'", "''"));
             DataRow[] drs = m_ExistingMsrmntWBS.Select(filter);
             if (drs.Length > 0)
                 {
