@@ -63,10 +63,10 @@ namespace mum
           {
           if (Convert_TextLongXML2HTMLFunc == null)
             {
-            Assembly mumImportAss = Assembly.LoadFrom(ILStandardLIB.ilStandardLIB.ApplicationFolder + "\\MuMqto.dll");
-            Type mumImport = mumImportAss.GetType("alltool.MuMqto.MuMfunction");
-            if (MuMfunctionDll == null) MuMfunctionDll = Activator.CreateInstance(mumImport);
-            Convert_TextLongXML2HTMLFunc = mumImport.GetMethod("Convert_TextLongXML2HTML");
+            Assembly mumFunctionAss = Assembly.LoadFrom(ILStandardLIB.ilStandardLIB.ApplicationFolder + "\\MuMqto.dll");
+            Type mumFunction = mumFunctionAss.GetType("alltool.MuMqto.MuMfunction");
+            if (MuMfunctionDll == null) MuMfunctionDll = Activator.CreateInstance(mumFunction);
+            Convert_TextLongXML2HTMLFunc = mumFunction.GetMethod("Convert_TextLongXML2HTML");
             }
           var ret = Convert_TextLongXML2HTMLFunc.Invoke(MuMfunctionDll, new object[] { textLongXML, id, TempPath });
           return (ret==null)?"":ret.ToString();
