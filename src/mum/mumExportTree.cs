@@ -118,7 +118,7 @@ namespace mum
             double qnt = 0;
             foreach (var dr in drs) qnt += this.AddWBSMsrmntNode(wbsItemId, dr, wbsItemCode);
             return qnt;
-            } // AddWBSMsrmnts
+            } // AddWBSItemMsrmnts
 
         private double AddWBSMsrmntNode(Guid wbsItemId, DataRow dr, string wbsItemCode)
             {
@@ -175,17 +175,17 @@ namespace mum
             DataRow[] instncs = this.m_WBSInstncs.Select(filterMsrmnt);
             string qntFormula = "";
             string paramFormula = "";
-            bool isFirstInstnc = (instncs.Length == 1);
+            bool isSingleInstnc = (instncs.Length == 1);
             for (int i = 0; i < instncs.Length; i++)
                 {
                 var instnc = instncs[i];
                 if (!string.IsNullOrEmpty(instnc["Func"].ToString()))
                     {
-                    qntFormula += string.Format(isFirstInstnc ? "{0}" : "{1}({0})", instnc["Func"].ToString(), i > 0 ? "+" : "");
+                    qntFormula += string.Format(isSingleInstnc ? "{0}" : "{1}({0})", instnc["Func"].ToString(), i > 0 ? "+" : "");
                     }
                 if (!string.IsNullOrEmpty(instnc["Params"].ToString()))
                     {
-                    paramFormula += string.Format(isFirstInstnc ? "{0}" : "({0})", instnc["Params"].ToString());
+                    paramFormula += string.Format(isSingleInstnc ? "{0}" : "({0})", instnc["Params"].ToString());
                     }
                 }
             msrmntNode.MSRMNTFormulaNoSymbols = ILVSLib.ilLIB.Num2View(qntFormula);
