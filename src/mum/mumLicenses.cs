@@ -23,21 +23,21 @@ namespace mum
         try
         {
           mumLicenses mumLicenses = ilLIB.MscDeSerializeObjectTxt<mumLicenses>(fileName);
-          bool done;
+          bool repeat;
           do
           {
-            done = true;
+            repeat = true;
             for (int i = 0; i < mumLicenses.Licenses.Count; i++)
             {
-              string path = mumLicenses.Licenses[i].Path;
-              if (string.IsNullOrEmpty(path) || path == "?")
+              string rn = mumLicenses.Licenses[i].Path;
+              if (string.IsNullOrEmpty(rn) || rn == "?")
               {
                 mumLicenses.Licenses.RemoveAt(i);
-                done = false;
+                repeat = false;
                 break;
               }
             }
-          } while (!done);
+          } while (!repeat);
 
           return mumLicenses;
         }
